@@ -120,7 +120,7 @@ namespace LibServiceApicrypt
         {
             StringBuilder request = new StringBuilder();
             byte[] one = new byte[1];
-            while (!request.ToString().EndsWith("\r\n\r\n") && await stream.ReadAsync(one) == 1)
+            while (!request.ToString().EndsWith("\r\n\r\n", StringComparison.Ordinal) && await stream.ReadAsync(one) == 1)
                 request.Append((char)one[0]);
             return request.ToString();
         }
