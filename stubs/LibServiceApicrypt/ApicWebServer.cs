@@ -39,16 +39,17 @@ namespace LibServiceApicrypt
 
         public void start()
         {
+            IPAddress address = IPAddress.Parse(_ip);
             if (_secure)
             {
                 ECDsa key = ECDsa.Create();
                 CertificateRequest request = new CertificateRequest("CN=" + _ip, key, HashAlgorithmName.SHA256);
                 SubjectAlternativeNameBuilder alternativeName = new SubjectAlternativeNameBuilder();
-                alternativeName.AddIpAddress(IPAddress.Parse(_ip));
+                alternativeName.AddIpAddress(address);
                 request.CertificateExtensions.Add(alternativeName.Build());
                 _certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
             }
-            _listener = new TcpListener(IPAddress.Parse(_ip), _port);
+            _listener = new TcpListener(address, _port);
             _listener.Start();
             _ = accept(_listener);
             globalVar.log("web server " + name + " started");
