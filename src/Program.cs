@@ -132,9 +132,8 @@ namespace apicpipeConsole
              * Create Object for notification
              */
             ApicNotificationPool _notificationPool = new ApicNotificationPool();
-            // The notification file sits in the application folder, joined with a backslash
-            // separator.
-            _notificationPool.Filename = sDirectoryName+"\\notifications.xml";
+            // The notification file sits in the application folder.
+            _notificationPool.Filename = Path.Combine(sDirectoryName, "notifications.xml");
 
             /*
              * create ApicServerPool
@@ -220,8 +219,6 @@ namespace apicpipeConsole
                 Console.Beep();
                 Console.WriteLine("Kill received");
 
-                // Only the pipe and the plain web socket are stopped here; the secure socket on
-                // port 1999 is left running until the process exits.
                 if (_thePipe != null)
                     _thePipe.stopSocket();
 
@@ -232,6 +229,9 @@ namespace apicpipeConsole
 
                 if (_webSocket != null)
                     _webSocket.stop();
+
+                if (_wssSocket != null)
+                    _wssSocket.stop();
 
                 // Clearing the locals and global managers drops these references; the main loop
                 // keeps running after this handler returns unless the default Ctrl-C handling ends
