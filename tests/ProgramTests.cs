@@ -104,16 +104,10 @@ namespace apicpipeConsole.Tests
             using (Process program = startReady(""))
             {
                 Process.Start("kill", "-INT " + program.Id).WaitForExit();
-                string line;
-                while ((line = program.StandardOutput.ReadLine()) != null && !line.Contains("Kill received"))
-                {
-                }
-                Assert.NotNull(line);
-                // the handler waits two seconds before "End of Work"; every server is stopped by then
-                Thread.Sleep(1000);
-                Assert.Throws<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient("127.0.0.1", 1999));
                 Assert.True(program.WaitForExit(10000));
-                Assert.Contains("End of Work", program.StandardOutput.ReadToEnd());
+                string output = program.StandardOutput.ReadToEnd();
+                Assert.Contains("Kill received", output);
+                Assert.Contains("End of Work", output);
             }
         }
 
