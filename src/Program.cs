@@ -121,7 +121,7 @@ namespace apicpipeConsole
              */
             // parameter are define in the program data folder
             string _optionApicryptFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "optionApicPipe.xml");
-            string _pipeApic= "apicPipe"; ;
+            string _pipeApic= "apicPipe";
 
             ApicParamManager _paramApicObject = new ApicParamManager(_optionApicryptFile);
 
